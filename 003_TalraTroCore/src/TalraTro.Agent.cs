@@ -1,0 +1,14 @@
+global using System;
+global using System.Collections;
+global using System.Collections.Generic;
+global using System.Linq;
+global using System.Net.Http;
+global using System.Net.Http.Json;
+global using System.Text;
+global using System.Text.Json;
+global using System.Net.NetworkInformation;
+global using System.Net.WebSockets;
+global using System.Runtime.InteropServices;
+global using System.Security.Cryptography;
+global using System.Security.Principal;
+global using System.Threading;
