@@ -173,8 +173,8 @@ static class RemoteUpdater
             { await Report(agent, command, "الإصدار الحالي هو الأحدث: " + DesktopRelease.Version, "complete"); return; }
         var file = OperatingSystem.IsWindows() ? "TalraTro-Setup-x64-" + version + ".exe" : "TalraTro-Mac-arm64-" + version + ".pkg";
         await Report(agent, command, "جارٍ التحقق من توقيع إصدار TalraTro " + version);
-        var manifest = await ReadBounded("release-" + version + ".json", 64 * 1024, ct);
-        var signature = await ReadBounded("release-" + version + ".sig", 1024, ct);
+        var manifest = await ReadBounded(Download(settings, "release-" + version + ".json"), 64 * 1024, ct);
+        var signature = await ReadBounded(Download(settings, "release-" + version + ".sig"), 1024, ct);
         // The expected hash comes from the signed manifest for this exact version and file name,
         // so the download URL alone decides nothing about trust.
         var expected = ReleaseTrust.PackageHash(version, file, manifest, signature);
@@ -189,7 +189,7 @@ static class RemoteUpdater
             File.SetUnixFileMode(updates, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         var package = Path.Combine(directory, file);
         await Report(agent, command, "جارٍ تنزيل حزمة التحديث المعتمدة…");
-        using (var response = await Http.GetAsync("https://downloads.example/downloads/" + file, HttpCompletionOption.ResponseHeadersRead, ct))
+        using (var response = await Http.GetAsync(Download(settings, file), HttpCompletionOption.ResponseHeadersRead, ct))
         {
             response.EnsureSuccessStatusCode();
             if (response.Content.Headers.ContentLength is > 1024L * 1024 * 1024) throw new InvalidDataException("Update package exceeds 1 GB.");
@@ -237,9 +237,12 @@ static class RemoteUpdater
         }
     }
 
-    static async Task<byte[]> ReadBounded(string file, int max, CancellationToken ct)
+    /// <summary>Releases are served by the service's own server, under /downloads/.</summary>
+    static Uri Download(ServiceSettings settings, string file) => new(new Uri(settings.Server), "/downloads/" + file);
+
+    static async Task<byte[]> ReadBounded(Uri file, int max, CancellationToken ct)
     {
-        using var response = await Http.GetAsync("https://downloads.example/downloads/" + file, HttpCompletionOption.ResponseHeadersRead, ct);
+        using var response = await Http.GetAsync(file, HttpCompletionOption.ResponseHeadersRead, ct);
         response.EnsureSuccessStatusCode();
         await using var stream = await response.Content.ReadAsStreamAsync(ct);
         // One byte beyond the limit is read so an oversized body is detected rather than silently
