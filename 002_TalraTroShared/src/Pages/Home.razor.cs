@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using TalraTro.Core;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -86,8 +87,9 @@ public partial class Home : IAsyncDisposable
     private string? remoteName;
     private string? hostError;
     private bool viewerBusy;
-    private DeviceDetails? remoteDetails;
+    private DeviceInfo? remoteDetails;
     private bool viewerActive;
+    private ViewerClient? viewer;
     private bool viewerControl, requestControl;
     private long pendingSize, fileTransferred, fileTotal;
     private bool fileBusy, fileDownload;
@@ -101,12 +103,12 @@ public partial class Home : IAsyncDisposable
     private IEnumerable<DeviceInfo> VisibleDevices => (recent ?? [])
         .Where(device =>
             (deviceSearch.Trim().Length == 0
-                || device.DeviceId.Contains(deviceSearch.Trim(), StringComparison.OrdinalIgnoreCase)
+                || device.Id.Contains(deviceSearch.Trim(), StringComparison.OrdinalIgnoreCase)
                 || device.Name.Contains(deviceSearch.Trim(), StringComparison.OrdinalIgnoreCase))
             && (deviceFilter == "online"
-                ? device.Available
+                ? device.Online
                 : deviceFilter == "offline"
-                    ? !device.Available
+                    ? !device.Online
                     : true));
 
     private void ChangeSidebar(bool open)
@@ -153,5 +155,268 @@ public partial class Home : IAsyncDisposable
         // Changed may fire off the renderer's context, so StateHasChanged is marshalled through
         // InvokeAsync.
         _ = InvokeAsync(StateHasChanged);
+    }
+
+    protected override async Task OnInitializedAsync()
+    {
+        if (!NativeApp)
+        {
+            return;
+        }
+
+        server = string.IsNullOrEmpty(InitialServer) ? AgentClient.DefaultServer : InitialServer;
+        hostBusy = true;
+        try
+        {
+            if (LoadSavedLogin is not null && await LoadSavedLogin(server) is { } login)
+            {
+                loginToken = await OperatorLogin.SignIn(server, login.Username, login.Password);
+                operatorName = hostName = login.Username;
+            }
+
+            // The injected agent is shared by every page; only the first one connects it.
+            if (Agent.CanHost && !Agent.ConnectionEnabled)
+            {
+                await Agent.Connect(server, Environment.MachineName);
+            }
+
+            ready = true;
+            await LoadAsync();
+        }
+        catch (Exception exception)
+        {
+            hostError = exception.Message;
+        }
+        finally
+        {
+            hostBusy = false;
+        }
+    }
+
+    /// <summary>
+    /// Loads the relay's devices and keeps them fresh every 30 seconds; the refresh stops at its
+    /// first failure, which the markup reports until Refresh is used again.
+    /// </summary>
+    private async Task LoadAsync()
+    {
+        if (historyBusy)
+        {
+            return;
+        }
+
+        if (loginToken is null)
+        {
+            historyError = "Sign in to load devices.";
+            return;
+        }
+
+        historyBusy = true;
+        historyError = null;
+        try
+        {
+            recent = await DeviceHistory.Get(server, loginToken, historyLifetime.Token);
+            historyAvailable = true;
+            if (historyPolling is null || historyPolling.IsCompleted)
+            {
+                historyPolling = PollHistory(historyLifetime.Token);
+            }
+        }
+        catch (Exception exception) when (!historyLifetime.IsCancellationRequested)
+        {
+            historyError = exception.Message;
+        }
+        finally
+        {
+            historyBusy = false;
+        }
+    }
+
+    private async Task PollHistory(CancellationToken ct)
+    {
+        using var timer = new PeriodicTimer(TimeSpan.FromSeconds(30));
+        try
+        {
+            // Signing out clears the token, which ends the refresh at its next tick.
+            while (await timer.WaitForNextTickAsync(ct) && loginToken is { } token)
+            {
+                recent = await DeviceHistory.Get(server, token, ct);
+                await InvokeAsync(StateHasChanged);
+            }
+        }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+        }
+        catch (Exception exception)
+        {
+            historyError = exception.Message;
+            await InvokeAsync(StateHasChanged);
+        }
+    }
+
+    private Task Refresh() => LoadAsync();
+
+    private static string Status(bool online) => online ? "Online" : "Offline";
+
+    private async Task Connect(DeviceInfo device)
+    {
+        if (viewer is not null && remoteDetails?.Id != device.Id)
+        {
+            await CloseViewerAsync();
+        }
+
+        remoteDetails = device;
+        remoteName = device.Name;
+        ChangeSidebar(false);
+    }
+
+    private async Task StartViewer()
+    {
+        if (remoteDetails is null || viewerBusy)
+        {
+            return;
+        }
+
+        hostError = null;
+        await CloseViewerAsync();
+        viewerBusy = true;
+        viewer = new ViewerClient();
+        viewer.Changed += ViewerChanged;
+        try
+        {
+            // The fixed password is the secret: without it the relay refuses the join.
+            await viewer.Connect(server, new Message("join", remoteDetails.Id, fixedPassword, operatorName, Control: requestControl, Token: loginToken));
+        }
+        catch (Exception exception)
+        {
+            hostError = exception.Message;
+            await CloseViewerAsync();
+        }
+    }
+
+    private void ViewerChanged()
+    {
+        if (viewer is { } current)
+        {
+            viewerActive = current.Active;
+            viewerControl = current.Control;
+            viewerStatus = current.Status;
+            // Busy while the request waits for the device's consent.
+            viewerBusy = current.Connected && !current.Active;
+        }
+
+        _ = InvokeAsync(StateHasChanged);
+    }
+
+    private async Task CloseViewerAsync()
+    {
+        var old = viewer;
+        viewer = null;
+        viewerActive = viewerControl = viewerBusy = false;
+        viewerStatus = "";
+        if (old is not null)
+        {
+            old.Changed -= ViewerChanged;
+            await old.DisposeAsync();
+        }
+    }
+
+    private async Task QueueRemoteText()
+    {
+        if (string.IsNullOrEmpty(remoteText))
+        {
+            return;
+        }
+
+        if (viewer is not { Active: true, Control: true, ReceivedFrame: true })
+        {
+            hostError = "Text needs an open viewer with control of the remote device.";
+            return;
+        }
+
+        try
+        {
+            await viewer.Input(new Message("input", Action: "text", Text: remoteText));
+            remoteText = null;
+        }
+        catch (Exception exception)
+        {
+            hostError = exception.Message;
+        }
+    }
+
+    private async Task SetFixedPassword()
+    {
+        hostError = null;
+        try
+        {
+            await Agent.SetPassword(fixedPassword ?? "");
+        }
+        catch (Exception exception)
+        {
+            hostError = exception.Message;
+        }
+    }
+
+    private void OpenPasswordReset()
+    {
+        fixedPassword = RandomNumberGenerator.GetString("ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz23456789", 20);
+    }
+
+    private async Task DiagnoseServerPasswordAsync()
+    {
+        await LoadAsync();
+        var picked = recent?.FirstOrDefault(device => device.Id == remoteDetails?.Id);
+        hostError = string.Join(" · ",
+            historyError is null ? "Relay answered" : "Relay did not answer: " + historyError,
+            picked is null ? "the device is not in the relay's list" : "device " + picked.Id + " is " + Status(picked.Online),
+            "this agent: " + Agent.Status,
+            Agent.FixedPassword ? "fixed password set" : "no fixed password");
+    }
+
+    private void OpenSidebarFromButton(KeyboardEventArgs e)
+    {
+        if (e.Key == "ArrowDown")
+        {
+            ChangeSidebar(true);
+        }
+    }
+
+    private async Task SignOut()
+    {
+        var token = loginToken;
+        loginToken = hostName = operatorName = remoteName = null;
+        recent = null;
+        remoteDetails = null;
+        historyAvailable = false;
+        await CloseViewerAsync();
+        if (token is not null)
+        {
+            try
+            {
+                await OperatorLogin.SignOut(server, token);
+            }
+            catch (Exception exception)
+            {
+                hostError = exception.Message;
+            }
+        }
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        Agent.Changed -= AgentChanged;
+        historyLifetime.Cancel();
+        await CloseViewerAsync();
+        reference?.Dispose();
+        if (module is not null)
+        {
+            try
+            {
+                await module.DisposeAsync();
+            }
+            catch (JSDisconnectedException)
+            {
+            }
+        }
     }
 }

@@ -1,0 +1,110 @@
+using AngleSharp.Dom;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using TalraTro.Core;
+using TalraTro.Shared.Pages;
+using static TalraTro.Tests.TestRelay;
+
+namespace TalraTro.Tests;
+
+/// <summary>The Home page as the native app renders it, signed in against the relay stand-in.</summary>
+public class HomeTests
+{
+    static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
+
+    static async Task Dashboard(TestRelay relay, Func<IRenderedComponent<Home>, AgentClient, Task> job)
+    {
+        await using var agent = new AgentClient(new RecordingPlatform(), TemporaryDirectory());
+        await using var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Services.AddSingleton(agent);
+        var home = context.Render<Home>(parameters => parameters
+            .Add(p => p.NativeApp, true)
+            .Add(p => p.InitialServer, relay.Server)
+            .Add(p => p.LoadSavedLogin, _ => Task.FromResult<LoginCredentials?>(new(Operator, Password))));
+        await Until(() => agent.DeviceId != "—", "the page's agent to register");
+        await job(home, agent);
+    }
+
+    static IReadOnlyList<IElement> Rows(IRenderedComponent<Home> home) => home.FindAll("div[role=button]");
+
+    static async Task Pick(IRenderedComponent<Home> home, string id)
+    {
+        home.Find("button[title='Show device list']").KeyDown("ArrowDown");
+        home.WaitForAssertion(() => Assert.Contains(Rows(home), row => row.TextContent.Contains(id)), Wait);
+        await Rows(home).First(row => row.TextContent.Contains(id)).ClickAsync(new());
+    }
+
+    static IElement Button(IRenderedComponent<Home> home, string text) => home.FindAll("button").First(b => b.TextContent.Trim() == text);
+
+    [Fact]
+    public async Task DeviceListShowsTheRelaysDevicesAndNarrows()
+    {
+        await using var relay = await Start();
+        await using var online = await relay.Host(new RecordingPlatform(), TemporaryDirectory());
+        string offline;
+        await using (var gone = await relay.Host(new RecordingPlatform(), TemporaryDirectory())) offline = gone.DeviceId;
+        await Dashboard(relay, async (home, agent) =>
+        {
+            await Button(home, "Refresh").ClickAsync(new());
+            home.WaitForAssertion(() => Assert.Equal(3, Rows(home).Count), Wait);
+            Assert.Contains("Logged in as", home.Markup);
+            Assert.Contains(online.DeviceId + " (Online)", home.Markup);
+
+            home.Find("input[placeholder='Search devices']").Input(online.DeviceId);
+            Assert.Contains(online.DeviceId, Assert.Single(Rows(home)).TextContent);
+            home.Find("input[placeholder='Search devices']").Input("");
+            home.Find("select").Change("offline");
+            Assert.Equal(offline + " (Offline)", Assert.Single(Rows(home)).QuerySelector("div")!.TextContent);
+            home.Find("select").Change("online");
+            Assert.Equal(2, Rows(home).Count);
+        });
+    }
+
+    [Fact]
+    public async Task OpenViewerAsksThePickedDevice()
+    {
+        await using var relay = await Start();
+        await using var remote = await relay.Host(new RecordingPlatform(), TemporaryDirectory());
+        await remote.SetPassword("remote-password-1");
+        await Until(() => remote.FixedPassword, "the remote password");
+        await Dashboard(relay, async (home, _) =>
+        {
+            await Pick(home, remote.DeviceId);
+            home.Find("input[type=password]").Change("remote-password-1");
+            await Button(home, "Open Viewer").ClickAsync(new());
+            await Until(() => remote.Requester == Operator, "the request at the device");
+        });
+    }
+
+    [Fact]
+    public async Task SavePasswordSetsTheAgentsFixedPassword()
+    {
+        await using var relay = await Start();
+        await Dashboard(relay, async (home, agent) =>
+        {
+            await Pick(home, agent.DeviceId);
+            home.Find("input[type=password]").Change("home-password-1");
+            await Button(home, "Save password").ClickAsync(new());
+            await Until(() => agent.FixedPassword, "the saved password");
+
+            home.Find("input[type=password]").Change("short");
+            await Button(home, "Save password").ClickAsync(new());
+            home.WaitForAssertion(() => Assert.Equal("استخدم كلمة مرور من 12 إلى 128 حرفًا.", home.Find(".md-alert-failed").TextContent), Wait);
+        });
+    }
+
+    [Fact]
+    public async Task SwitchUserSignsOutAndEmptiesTheList()
+    {
+        await using var relay = await Start();
+        await Dashboard(relay, async (home, agent) =>
+        {
+            await Button(home, "Refresh").ClickAsync(new());
+            home.WaitForAssertion(() => Assert.Single(Rows(home)), Wait);
+            await Button(home, "Switch User").ClickAsync(new());
+            home.WaitForAssertion(() => Assert.Empty(Rows(home)), Wait);
+            Assert.DoesNotContain(Operator, home.Find("aside").TextContent);
+        });
+    }
+}
