@@ -30,9 +30,9 @@ public class HomeTests
 
     static async Task Pick(IRenderedComponent<Home> home, string id)
     {
-        home.Find("button[title='Show device list']").KeyDown("ArrowDown");
+        await home.InvokeAsync(() => home.Find("button[title='Show device list']").KeyDown("ArrowDown"));
         home.WaitForAssertion(() => Assert.Contains(Rows(home), row => row.TextContent.Contains(id)), Wait);
-        await Rows(home).First(row => row.TextContent.Contains(id)).ClickAsync(new());
+        await home.InvokeAsync(() => Rows(home).First(row => row.TextContent.Contains(id)).ClickAsync(new()));
     }
 
     static IElement Button(IRenderedComponent<Home> home, string text) => home.FindAll("button").First(b => b.TextContent.Trim() == text);
@@ -46,17 +46,17 @@ public class HomeTests
         await using (var gone = await relay.Host(new RecordingPlatform(), TemporaryDirectory())) offline = gone.DeviceId;
         await Dashboard(relay, async (home, agent) =>
         {
-            await Button(home, "Refresh").ClickAsync(new());
+            await home.InvokeAsync(() => Button(home, "Refresh").ClickAsync(new()));
             home.WaitForAssertion(() => Assert.Equal(3, Rows(home).Count), Wait);
             Assert.Contains("Logged in as", home.Markup);
             Assert.Contains(online.DeviceId + " (Online)", home.Markup);
 
-            home.Find("input[placeholder='Search devices']").Input(online.DeviceId);
+            await home.InvokeAsync(() => home.Find("input[placeholder='Search devices']").Input(online.DeviceId));
             Assert.Contains(online.DeviceId, Assert.Single(Rows(home)).TextContent);
-            home.Find("input[placeholder='Search devices']").Input("");
-            home.Find("select").Change("offline");
+            await home.InvokeAsync(() => home.Find("input[placeholder='Search devices']").Input(""));
+            await home.InvokeAsync(() => home.Find("select").Change("offline"));
             Assert.Equal(offline + " (Offline)", Assert.Single(Rows(home)).QuerySelector("div")!.TextContent);
-            home.Find("select").Change("online");
+            await home.InvokeAsync(() => home.Find("select").Change("online"));
             Assert.Equal(2, Rows(home).Count);
         });
     }
@@ -71,8 +71,8 @@ public class HomeTests
         await Dashboard(relay, async (home, _) =>
         {
             await Pick(home, remote.DeviceId);
-            home.Find("input[type=password]").Change("remote-password-1");
-            await Button(home, "Open Viewer").ClickAsync(new());
+            await home.InvokeAsync(() => home.Find("input[type=password]").Change("remote-password-1"));
+            await home.InvokeAsync(() => Button(home, "Open Viewer").ClickAsync(new()));
             await Until(() => remote.Requester == Operator, "the request at the device");
         });
     }
@@ -84,12 +84,12 @@ public class HomeTests
         await Dashboard(relay, async (home, agent) =>
         {
             await Pick(home, agent.DeviceId);
-            home.Find("input[type=password]").Change("home-password-1");
-            await Button(home, "Save password").ClickAsync(new());
+            await home.InvokeAsync(() => home.Find("input[type=password]").Change("home-password-1"));
+            await home.InvokeAsync(() => Button(home, "Save password").ClickAsync(new()));
             await Until(() => agent.FixedPassword, "the saved password");
 
-            home.Find("input[type=password]").Change("short");
-            await Button(home, "Save password").ClickAsync(new());
+            await home.InvokeAsync(() => home.Find("input[type=password]").Change("short"));
+            await home.InvokeAsync(() => Button(home, "Save password").ClickAsync(new()));
             home.WaitForAssertion(() => Assert.Equal("استخدم كلمة مرور من 12 إلى 128 حرفًا.", home.Find(".md-alert-failed").TextContent), Wait);
         });
     }
@@ -100,9 +100,9 @@ public class HomeTests
         await using var relay = await Start();
         await Dashboard(relay, async (home, agent) =>
         {
-            await Button(home, "Refresh").ClickAsync(new());
+            await home.InvokeAsync(() => Button(home, "Refresh").ClickAsync(new()));
             home.WaitForAssertion(() => Assert.Single(Rows(home)), Wait);
-            await Button(home, "Switch User").ClickAsync(new());
+            await home.InvokeAsync(() => Button(home, "Switch User").ClickAsync(new()));
             home.WaitForAssertion(() => Assert.Empty(Rows(home)), Wait);
             Assert.DoesNotContain(Operator, home.Find("aside").TextContent);
         });
