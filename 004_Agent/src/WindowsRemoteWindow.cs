@@ -80,7 +80,7 @@ internal sealed class WindowsRemoteWindow : Form
         sendFile.Click += async (_, _) => await Perform(SendFile);
         receiveFile.Click += async (_, _) => await Perform(ReceiveFile);
         cancelFile.Click += async (_, _) => await Perform(() => viewer!.Files.Cancel());
-        sendText.Click += async (_, _) => await Perform(async () => { await viewer!.Input(new("input") { ControlAction = "text", Text = text.Text }); text.Clear(); });
+        sendText.Click += async (_, _) => await Perform(async () => { await viewer!.Input(new("input") { Action = "text", Text = text.Text }); text.Clear(); });
         text.TextChanged += (_, _) => RefreshSession();
     }
 
@@ -92,7 +92,7 @@ internal sealed class WindowsRemoteWindow : Form
         };
         screen.MouseUp += async (_, e) => await Perform(() => PointerUp(e));
         screen.MouseMove += async (_, e) => { if (dragStart != null || Environment.TickCount64 - lastMove < 70 || !CanControl) return; lastMove = Environment.TickCount64; await Perform(() => Pointer("move", e.Location)); };
-        screen.MouseWheel += async (_, e) => { if (ImagePoint(e.Location) is PointF p) await Perform(() => viewer!.Input(new("input") { ControlAction = "scroll", X = p.X, Y = p.Y, Delta = -Math.Sign(e.Delta) * Math.Clamp(Math.Abs(e.Delta) / 120, 1, 5) })); };
+        screen.MouseWheel += async (_, e) => { if (ImagePoint(e.Location) is PointF p) await Perform(() => viewer!.Input(new("input") { Action = "scroll", X = p.X, Y = p.Y, Delta = -Math.Sign(e.Delta) * Math.Clamp(Math.Abs(e.Delta) / 120, 1, 5) })); };
         screen.MouseCaptureChanged += (_, _) => { if (!screen.Capture) dragStart = null; };
         Deactivate += (_, _) => { dragStart = null; screen.Capture = false; };
     }
@@ -101,7 +101,7 @@ internal sealed class WindowsRemoteWindow : Form
     {
         screen.PreviewKeyDown += (_, e) => { if (e.KeyCode == Keys.Tab || e.KeyCode is Keys.Left or Keys.Right or Keys.Up or Keys.Down) e.IsInputKey = true; };
         screen.KeyDown += async (_, e) => await Key(e);
-        screen.KeyPress += async (_, e) => { if (!char.IsControl(e.KeyChar) && CanControl) { e.Handled = true; await Perform(() => viewer!.Input(new("input") { ControlAction = "text", Text = e.KeyChar.ToString() })); } };
+        screen.KeyPress += async (_, e) => { if (!char.IsControl(e.KeyChar) && CanControl) { e.Handled = true; await Perform(() => viewer!.Input(new("input") { Action = "text", Text = e.KeyChar.ToString() })); } };
     }
 
     static FlowLayoutPanel Row(params Control[] controls)
@@ -118,7 +118,7 @@ internal sealed class WindowsRemoteWindow : Form
         viewer = new();
         viewer.Changed += OnChanged; viewer.Frame += OnFrame;
         connect.Enabled = pairing.Enabled = control.Enabled = false;
-        try { await viewer.Connect(server, new("join") { Device = deviceId, Pairing = pairing.Text, Operator = operatorName, Control = control.Checked, Token = token }); pairing.Clear(); }
+        try { await viewer.Connect(server, new("join") { Id = deviceId, Secret = pairing.Text, Name = operatorName, Control = control.Checked, Token = token }); pairing.Clear(); }
         catch { await Disconnect(); throw; }
         RefreshSession();
     }
@@ -193,7 +193,7 @@ internal sealed class WindowsRemoteWindow : Form
         return x < 0 || x > 1 || y < 0 || y > 1 || !double.IsFinite(x) || !double.IsFinite(y) ? null : new PointF((float)x, (float)y);
     }
 
-    Task Pointer(string action, Point location) => ImagePoint(location) is { } p ? viewer!.Input(new("input") { ControlAction = action, X = p.X, Y = p.Y }) : Task.CompletedTask;
+    Task Pointer(string action, Point location) => ImagePoint(location) is { } p ? viewer!.Input(new("input") { Action = action, X = p.X, Y = p.Y }) : Task.CompletedTask;
 
     async Task PointerUp(MouseEventArgs e)
     {
@@ -202,8 +202,8 @@ internal sealed class WindowsRemoteWindow : Form
         if (e.Button == MouseButtons.Right) await Pointer("rightClick", e.Location);
         else if (e.Button == MouseButtons.Left && start is { } s && ImagePoint(s) is { } origin)
             await viewer!.Input(Math.Abs(e.X - s.X) + Math.Abs(e.Y - s.Y) > 5
-                ? new("input") { ControlAction = "drag", X = origin.X, Y = origin.Y, ToX = p.X, ToY = p.Y }
-                : new("input") { ControlAction = "click", X = p.X, Y = p.Y });
+                ? new("input") { Action = "drag", X = origin.X, Y = origin.Y, EndX = p.X, EndY = p.Y }
+                : new("input") { Action = "click", X = p.X, Y = p.Y });
     }
 
     async Task Key(KeyEventArgs e)
@@ -217,7 +217,7 @@ internal sealed class WindowsRemoteWindow : Form
         };
         if (key is null) return;
         e.SuppressKeyPress = true;
-        await Perform(() => viewer!.Input(new("input") { ControlAction = "key", Key = key }));
+        await Perform(() => viewer!.Input(new("input") { Action = "key", Key = key }));
         if (e.KeyCode == Keys.Escape) connect.Focus();
     }
 
