@@ -73,7 +73,7 @@ public sealed class RelayServer
         app.MapGet("/managed/{ticket}", (string ticket) => relay.Download(relay.tickets, ticket));
         app.MapPost("/managed/{ticket}", async (string ticket, HttpRequest request) =>
         {
-            if (relay.Download(relay.tickets, ticket) is not IFileHttpResult) return Results.NotFound();
+            lock (relay.tickets) if (!relay.tickets.ContainsKey(ticket)) return Results.NotFound();
             await request.Body.CopyToAsync(Stream.Null);
             return Results.Ok();
         });

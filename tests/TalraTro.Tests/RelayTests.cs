@@ -44,12 +44,13 @@ public class RelayTests
         await using var agent = await relay.Host(new RecordingPlatform(), TemporaryDirectory());
         var token = await relay.SignIn();
 
-        async Task<ViewerClient> Ended(Message join)
+        async Task<string> Refusal(Message join)
         {
-            var viewer = new ViewerClient();
+            await using var viewer = new ViewerClient();
             await viewer.Connect(relay.Server, join);
             await Until(() => !viewer.Connected, "the relay's answer");
-            return viewer;
+            Assert.False(viewer.Active);
+            return viewer.Status;
         }
 
         var refused = new ViewerClient();
@@ -59,10 +60,11 @@ public class RelayTests
         await Until(() => !refused.Connected, "the refusal");
         Assert.False(refused.Active);
         Assert.Contains("refused", refused.Status);
+        await refused.DisposeAsync();
 
-        Assert.Contains("Wrong", (await Ended(Join(agent.DeviceId, "wrong-code-123", token))).Status);
-        Assert.Contains("Sign in", (await Ended(Join(agent.DeviceId, agent.Secret, "not-a-login"))).Status);
-        Assert.Contains("not online", (await Ended(Join("123456789" == agent.DeviceId ? "987654321" : "123456789", agent.Secret, token))).Status);
+        Assert.Contains("Wrong", await Refusal(Join(agent.DeviceId, "wrong-code-123", token)));
+        Assert.Contains("Sign in", await Refusal(Join(agent.DeviceId, agent.Secret, "not-a-login")));
+        Assert.Contains("not online", await Refusal(Join(agent.DeviceId == "123456789" ? "987654321" : "123456789", agent.Secret, token)));
     }
 
     [Fact]
