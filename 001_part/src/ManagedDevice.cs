@@ -9,7 +9,8 @@ using TalraTro.Core;
 /// <summary>Carries out the management commands an owner consented to, and answers each with one report.</summary>
 static class ManagedDevice
 {
-    static readonly HttpClient Http = new(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(15) };
+    // The service fetches everything through the updater's one client.
+    static HttpClient Http => RemoteUpdater.Http;
 
     /// <summary>
     /// Consent is a file named managed in the owner's machine folder whose text is the relay origin;

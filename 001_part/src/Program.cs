@@ -131,7 +131,7 @@ sealed class PresencePlatform : IRemotePlatform
 /// <summary>Mirrors the native Windows and macOS self-updaters without starting remote capture.</summary>
 static class RemoteUpdater
 {
-    static readonly HttpClient Http = new(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(15) };
+    internal static readonly HttpClient Http = new(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(15) };
     public static async Task Run(AgentClient agent, ChannelReader<Message> commands, ServiceSettings settings, CancellationToken ct)
     {
         try

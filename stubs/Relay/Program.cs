@@ -111,13 +111,12 @@ public sealed class RelayServer
         });
         app.MapPost("/admin/releases/{version}", async (string version, string file, HttpRequest request) =>
         {
-            using var body = new MemoryStream();
-            await request.Body.CopyToAsync(body);
+            var package = await Body(request);
             var manifest = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(
-                new Dictionary<string, string> { [file] = Convert.ToHexString(SHA256.HashData(body.ToArray())).ToLowerInvariant() });
+                new Dictionary<string, string> { [file] = Convert.ToHexString(SHA256.HashData(package)).ToLowerInvariant() });
             lock (downloads)
             {
-                downloads[file] = body.ToArray();
+                downloads[file] = package;
                 downloads[$"release-{version}.json"] = manifest;
                 downloads[$"release-{version}.sig"] = signer.SignData(manifest, HashAlgorithmName.SHA256, RSASignaturePadding.Pss);
             }
@@ -125,12 +124,18 @@ public sealed class RelayServer
         });
         app.MapPut("/admin/downloads/{file}", async (string file, HttpRequest request) =>
         {
-            using var body = new MemoryStream();
-            await request.Body.CopyToAsync(body);
-            lock (downloads) downloads[file] = body.ToArray();
+            var body = await Body(request);
+            lock (downloads) downloads[file] = body;
             return Results.Ok();
         });
         app.MapPost("/admin/desktop-release", (string version) => { releaseVersion = version; return Results.Ok(); });
+    }
+
+    static async Task<byte[]> Body(HttpRequest request)
+    {
+        using var body = new MemoryStream();
+        await request.Body.CopyToAsync(body);
+        return body.ToArray();
     }
 
     IResult Download(Dictionary<string, byte[]> files, string name)
