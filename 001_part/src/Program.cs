@@ -144,7 +144,7 @@ static class RemoteUpdater
                     else await Apply(agent, command, settings, ct);
                 }
                 catch (OperationCanceledException) when (ct.IsCancellationRequested) { break; }
-                catch (Exception exception) when (exception is IOException or HttpRequestException or CryptographicException or InvalidOperationException or UnauthorizedAccessException or JsonException or System.ComponentModel.Win32Exception or TaskCanceledException)
+                catch (Exception exception) when (exception is IOException or InvalidDataException or HttpRequestException or CryptographicException or InvalidOperationException or UnauthorizedAccessException or JsonException or System.ComponentModel.Win32Exception or TaskCanceledException)
                 {
                     // Known transfer, trust and install failures are reported as complete so the
                     // panel stops waiting; other exceptions end the updater.

@@ -78,6 +78,32 @@ public class HomeTests
     }
 
     [Fact]
+    public async Task OpeningTheListShowsADeviceThatRegisteredLater()
+    {
+        await using var relay = await Start();
+        await Dashboard(relay, async (home, _) =>
+        {
+            await using var late = await relay.Host(new RecordingPlatform(), TemporaryDirectory());
+            await home.InvokeAsync(() => home.Find("button[title='Show device list']").Click());
+            home.WaitForAssertion(() => Assert.Contains(Rows(home), row => row.TextContent.Contains(late.DeviceId + " (Online)")), Wait);
+        });
+    }
+
+    [Fact]
+    public async Task RefusedJoinShowsTheRelaysText()
+    {
+        await using var relay = await Start();
+        await using var remote = await relay.Host(new RecordingPlatform(), TemporaryDirectory());
+        await Dashboard(relay, async (home, _) =>
+        {
+            await Pick(home, remote.DeviceId);
+            await home.InvokeAsync(() => home.Find("input[type=password]").Change("wrong-password-1"));
+            await home.InvokeAsync(() => Button(home, "Open Viewer").ClickAsync(new()));
+            home.WaitForAssertion(() => Assert.Equal("Wrong connection code or password.", home.Find(".md-alert-failed").TextContent), Wait);
+        });
+    }
+
+    [Fact]
     public async Task SavePasswordSetsTheAgentsFixedPassword()
     {
         await using var relay = await Start();

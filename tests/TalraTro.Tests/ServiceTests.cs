@@ -124,6 +124,21 @@ public class ServiceTests
     }
 
     [Fact]
+    public async Task ReleaseWithoutThisPackageIsReportedAndTheUpdaterGoesOn()
+    {
+        await using var relay = await Start();
+        await Serve(relay, false, async (_, device) =>
+        {
+            var version = "9.2." + Random.Shared.Next(1000, 60000);
+            await relay.Http.PostAsync($"/admin/releases/{version}?file=TalraTro-Setup-x64-{version}.exe", new ByteArrayContent([1, 2, 3]));
+            await Send(relay, device, "update?version=" + version);
+            await Reported(relay, device, m => m.Action == "complete" && m.Text == "فشل التحديث: Signed release does not include this package.");
+            await Send(relay, device, "update?version=1.0.0");
+            await Reported(relay, device, m => m.Action == "complete" && m.Text!.StartsWith("الإصدار الحالي هو الأحدث"));
+        });
+    }
+
+    [Fact]
     public async Task ManagedInspectReportsMetrics()
     {
         await using var relay = await Start();

@@ -90,7 +90,7 @@ public partial class Home : IAsyncDisposable
     private DeviceInfo? remoteDetails;
     private bool viewerActive;
     private ViewerClient? viewer;
-    private bool viewerControl, requestControl;
+    private bool viewerControl, requestControl = true;
     private long pendingSize, fileTransferred, fileTotal;
     private bool fileBusy, fileDownload;
 
@@ -138,6 +138,16 @@ public partial class Home : IAsyncDisposable
             ChangeSidebar(false);
             // Closes the sidebar on the script side as well as in component state.
             _ = JS.InvokeVoidAsync("talraTroMenu.closeSidebar");
+        }
+    }
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (sidebarFocusPending)
+        {
+            sidebarFocusPending = false;
+            // Escape closes the list only while focus is inside it.
+            await JS.InvokeVoidAsync("talraTroMenu.focusSidebar");
         }
     }
 
@@ -215,6 +225,7 @@ public partial class Home : IAsyncDisposable
         try
         {
             recent = await DeviceHistory.Get(server, loginToken, historyLifetime.Token);
+            remoteDetails = recent.FirstOrDefault(device => device.Id == remoteDetails?.Id) ?? remoteDetails;
             historyAvailable = true;
             if (historyPolling is null || historyPolling.IsCompleted)
             {
@@ -228,6 +239,8 @@ public partial class Home : IAsyncDisposable
         finally
         {
             historyBusy = false;
+            // A load that nothing awaits (opening the list) still shows what it brought.
+            await InvokeAsync(StateHasChanged);
         }
     }
 
@@ -240,6 +253,7 @@ public partial class Home : IAsyncDisposable
             while (await timer.WaitForNextTickAsync(ct) && loginToken is { } token)
             {
                 recent = await DeviceHistory.Get(server, token, ct);
+                remoteDetails = recent.FirstOrDefault(device => device.Id == remoteDetails?.Id) ?? remoteDetails;
                 await InvokeAsync(StateHasChanged);
             }
         }
@@ -300,6 +314,12 @@ public partial class Home : IAsyncDisposable
             viewerActive = current.Active;
             viewerControl = current.Control;
             viewerStatus = current.Status;
+            // A refused or ended connection leaves its reason on the page's message line.
+            if (!current.Connected)
+            {
+                hostError = current.Status;
+            }
+
             // Busy while the request waits for the device's consent.
             viewerBusy = current.Connected && !current.Active;
         }

@@ -2,5 +2,8 @@
 window.talraTroMenu = {
   closeSidebar() {
     if (document.activeElement && document.activeElement.closest("aside")) document.activeElement.blur();
+  },
+  focusSidebar() {
+    document.querySelector("aside")?.focus();
   }
 };
