@@ -179,7 +179,7 @@ public sealed class AgentClient(IRemotePlatform platform, string? stateDirectory
                         ct.ThrowIfCancellationRequested();
                         try
                         {
-                            registrationLock = new FileStream(registrationFile + ".lock", new FileStreamOptions
+                            registrationLock = File.Open(registrationFile + ".lock", new FileStreamOptions
                             {
                                 Mode = FileMode.OpenOrCreate, Access = FileAccess.ReadWrite, Share = FileShare.None,
                                 UnixCreateMode = OperatingSystem.IsWindows() ? null : UnixFileMode.UserRead | UnixFileMode.UserWrite
@@ -407,12 +407,12 @@ public sealed class AgentClient(IRemotePlatform platform, string? stateDirectory
                         if (message.Token is not null && registrationFile is not null && registrationLock is not null)
                         {
                             var temporary = registrationFile + ".tmp";
-                            await using (var stream = new FileStream(temporary, new FileStreamOptions
+                            using (var stream = File.Open(temporary, new FileStreamOptions
                             {
                                 Mode = FileMode.Create, Access = FileAccess.Write,
                                 UnixCreateMode = OperatingSystem.IsWindows() ? null : UnixFileMode.UserRead | UnixFileMode.UserWrite
                             }))
-                            await using (var writer = new StreamWriter(stream)) await writer.WriteAsync(message.Token);
+                            using (var writer = new StreamWriter(stream)) await writer.WriteAsync(message.Token);
                             File.Move(temporary, registrationFile, true);
                             // Once the relay has confirmed a new token, the rollback copy is no
                             // longer needed.

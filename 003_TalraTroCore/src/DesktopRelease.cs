@@ -23,7 +23,7 @@ public static class DesktopRelease {
   response.EnsureSuccessStatusCode();
   const int maxResponse = 4096;
   if (response.Content.Headers.ContentLength > maxResponse) throw new InvalidDataException("استجابة التحديث كبيرة جدًا.");
-  await using var stream = await response.Content.ReadAsStreamAsync(ct);
+  using var stream = await response.Content.ReadAsStreamAsync(ct);
   // One byte beyond the limit lets the loop detect a body longer than 4096 bytes even when no
   // Content-Length was sent.
   var payload = new byte[maxResponse + 1];

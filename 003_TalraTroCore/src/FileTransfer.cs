@@ -226,7 +226,7 @@ public sealed class FileTransfer
     /// CreateNew never overwrites, and on Unix the file is readable and writable by the owner
     /// alone.
     /// </summary>
-    private static FileStream CreatePrivate(string path) => new(path, new FileStreamOptions
+    private static FileStream CreatePrivate(string path) => File.Open(path, new FileStreamOptions
     {
         Mode = FileMode.CreateNew,
         Access = FileAccess.ReadWrite,

@@ -34,7 +34,7 @@ public static class ReleaseTrust {
   }
 
   public static async Task VerifyPackage(string path, string expected, CancellationToken ct) {
-    await using var stream=File.OpenRead(path);
+    using var stream=File.OpenRead(path);
     var actual=Convert.ToHexString(await SHA256.HashDataAsync(stream,ct));
     // Convert.ToHexString produces uppercase, so the manifest hash may use either case.
     if(!string.Equals(actual,expected,StringComparison.OrdinalIgnoreCase))

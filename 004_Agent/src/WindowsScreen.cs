@@ -16,7 +16,8 @@ using Message = TalraTro.Core.Message;
 internal sealed class WindowsScreen : IRemotePlatform
 {
     public bool CanHost => true;
-    public bool CanControl => true;
+    // Input goes through Windows' SendInput; elsewhere (Mono) the screen is shared view-only.
+    public bool CanControl => OperatingSystem.IsWindows();
     public string Description => "مشاركة الشاشة الرئيسية والتحكم بها بعد موافقتك.";
     public Task Prepare(bool control, CancellationToken ct) => Task.CompletedTask;
     public Task Stop() => Task.CompletedTask;

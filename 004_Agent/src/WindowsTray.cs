@@ -104,6 +104,7 @@ internal sealed class WindowsTray : Form
     void CreateContent()
     {
         var root = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1, AutoScroll = true, Padding = new(12) };
+        root.ColumnStyles.Add(new(SizeType.Percent, 100));
         root.Controls.Add(Row(status));
         root.Controls.Add(Row(new Label { Text = "معرّف الجهاز", AutoSize = true }, device, new Label { Text = "رمز الاتصال", AutoSize = true }, code));
         root.Controls.Add(Row(requester, accept, reject, endSession));

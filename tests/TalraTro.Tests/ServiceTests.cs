@@ -9,7 +9,7 @@ namespace TalraTro.Tests;
 /// <summary>The built TalraTro.Service, run in console mode against the relay stand-in.</summary>
 public class ServiceTests
 {
-    sealed record Listed(DeviceInfo Device, string Code, Message[] Reports);
+    internal sealed record Listed(DeviceInfo Device, string Code, Message[] Reports);
 
     static Process Run(params string[] arguments)
     {
@@ -18,7 +18,7 @@ public class ServiceTests
         return Process.Start(start)!;
     }
 
-    static async Task<Listed> Device(TestRelay relay, Func<Listed, bool> condition, string what)
+    internal static async Task<Listed> Device(TestRelay relay, Func<Listed, bool> condition, string what)
     {
         Listed? found = null;
         var web = new JsonSerializerOptions(JsonSerializerDefaults.Web);
