@@ -104,6 +104,48 @@ public class HomeTests
     }
 
     [Fact]
+    public async Task PickedDeviceFollowsTheList()
+    {
+        await using var relay = await Start();
+        var remote = await relay.Host(new RecordingPlatform(), TemporaryDirectory());
+        await Dashboard(relay, async (home, _) =>
+        {
+            var id = remote.DeviceId;
+            await Pick(home, id);
+            Assert.False(Button(home, "Open Viewer").HasAttribute("disabled"));
+            await remote.DisposeAsync();
+            await ServiceTests.Device(relay, d => d.Device.Id == id && !d.Device.Online, "the device to go offline");
+            await home.InvokeAsync(() => Button(home, "Refresh").ClickAsync(new()));
+            home.WaitForAssertion(() => Assert.True(Button(home, "Open Viewer").HasAttribute("disabled")), Wait);
+            Assert.Equal("Offline", home.Find(".md-box .md-badge").TextContent);
+        });
+    }
+
+    [Fact]
+    public async Task RemoteTextReachesTheDeviceThatGaveControl()
+    {
+        await using var relay = await Start();
+        var screen = new RecordingPlatform();
+        await using var remote = await relay.Host(screen, TemporaryDirectory());
+        await remote.SetPassword("remote-password-1");
+        await Until(() => remote.FixedPassword, "the remote password");
+        await Dashboard(relay, async (home, _) =>
+        {
+            await Pick(home, remote.DeviceId);
+            await home.InvokeAsync(() => home.Find("input[type=password]").Change("remote-password-1"));
+            await home.InvokeAsync(() => Button(home, "Open Viewer").ClickAsync(new()));
+            await Until(() => remote.Requester == Operator, "the request at the device");
+            Assert.True(remote.RequestedControl);
+            await remote.Decide(true);
+            home.WaitForAssertion(() => Button(home, "Viewer Open"), Wait);
+            // Text goes once the first frame is in; until then the page asks to wait for it.
+            for (var deadline = DateTime.UtcNow.AddSeconds(15); screen.Inputs.IsEmpty && DateTime.UtcNow < deadline; await Task.Delay(100))
+                await home.InvokeAsync(() => home.Find("input[placeholder^='Type English']").Change("héllo 你好"));
+            Assert.Equal("héllo 你好", Assert.Single(screen.Inputs).Text);
+        });
+    }
+
+    [Fact]
     public async Task SavePasswordSetsTheAgentsFixedPassword()
     {
         await using var relay = await Start();
