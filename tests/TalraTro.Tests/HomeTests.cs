@@ -37,6 +37,15 @@ public class HomeTests
 
     static IElement Button(IRenderedComponent<Home> home, string text) => home.FindAll("button").First(b => b.TextContent.Trim() == text);
 
+    /// <summary>Picks the remote device and opens a viewer with its fixed password, up to the request at the device.</summary>
+    static async Task OpenViewer(IRenderedComponent<Home> home, AgentClient remote)
+    {
+        await Pick(home, remote.DeviceId);
+        await home.InvokeAsync(() => home.Find("input[type=password]").Change("remote-password-1"));
+        await home.InvokeAsync(() => Button(home, "Open Viewer").ClickAsync(new()));
+        await Until(() => remote.Requester == Operator, "the request at the device");
+    }
+
     [Fact]
     public async Task DeviceListShowsTheRelaysDevicesAndNarrows()
     {
@@ -68,13 +77,7 @@ public class HomeTests
         await using var remote = await relay.Host(new RecordingPlatform(), TemporaryDirectory());
         await remote.SetPassword("remote-password-1");
         await Until(() => remote.FixedPassword, "the remote password");
-        await Dashboard(relay, async (home, _) =>
-        {
-            await Pick(home, remote.DeviceId);
-            await home.InvokeAsync(() => home.Find("input[type=password]").Change("remote-password-1"));
-            await home.InvokeAsync(() => Button(home, "Open Viewer").ClickAsync(new()));
-            await Until(() => remote.Requester == Operator, "the request at the device");
-        });
+        await Dashboard(relay, (home, _) => OpenViewer(home, remote));
     }
 
     [Fact]
@@ -131,10 +134,7 @@ public class HomeTests
         await Until(() => remote.FixedPassword, "the remote password");
         await Dashboard(relay, async (home, _) =>
         {
-            await Pick(home, remote.DeviceId);
-            await home.InvokeAsync(() => home.Find("input[type=password]").Change("remote-password-1"));
-            await home.InvokeAsync(() => Button(home, "Open Viewer").ClickAsync(new()));
-            await Until(() => remote.Requester == Operator, "the request at the device");
+            await OpenViewer(home, remote);
             Assert.True(remote.RequestedControl);
             await remote.Decide(true);
             home.WaitForAssertion(() => Button(home, "Viewer Open"), Wait);
