@@ -276,7 +276,8 @@ public sealed class AgentClient(IRemotePlatform platform, string? stateDirectory
             try { await platform.Prepare(control, lifetime!.Token); }
             catch (Exception x)
             {
-                if (requestId == decisionId)
+                // A request cleared by a dropped connection is not answered, on this or a new one.
+                if (Requester is not null && requestId == decisionId)
                 {
                     await peer!.Send(new Message("reject", decisionId, null, null, null, false, null, 0, 0, null, null, 0, 0, 0, null, 0, 0, null, null, null), default);
                     Requester = null;
@@ -433,6 +434,9 @@ public sealed class AgentClient(IRemotePlatform platform, string? stateDirectory
                     case "started" when approved:
                         Sharing = true;
                         Status = allowControl ? "الشاشة والتحكم مشتركان" : "عرض الشاشة فقط";
+                        // A repeated start replaces the running stream, which is stopped first.
+                        capture?.Cancel();
+                        if (streaming is not null) { try { await streaming; } catch (OperationCanceledException) { } }
                         capture?.Dispose();
                         capture = CancellationTokenSource.CreateLinkedTokenSource(ct);
                         streaming = Stream(capture.Token);
