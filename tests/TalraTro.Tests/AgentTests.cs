@@ -12,7 +12,7 @@ public class AgentTests
         await using var relay = await Start();
         // The Agent is built beside the tests, in the same configuration (bin/<configuration>/net48).
         var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
-        var agent = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../004_Agent/src/bin", configuration, "net48/TalraTro.Agent.exe"));
+        var agent = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../src/TalraTro.Agent/bin", configuration, "net48/TalraTro.Agent.exe"));
         // Its own home keeps the device token it saves apart from this machine's.
         var home = TemporaryDirectory();
         using var process = Process.Start(new ProcessStartInfo("xvfb-run") { ArgumentList = { "-a", "mono", agent, relay.Server }, Environment = { ["HOME"] = home } })!;
