@@ -503,9 +503,9 @@ public sealed class AgentClient(IRemotePlatform platform, string? stateDirectory
                 byte[]? frame = await platform.Capture(ct);
                 // Frames are capped at 8 MiB (8,388,608 bytes); an empty frame is skipped, and a
                 // larger one ends the session.
-                if (frame is not null && frame.Length is > 0 and <= 8_388_608 && approved)
+                if (frame is not null && frame.Length is > 0 and <= Protocol.MaxMessage && approved)
                     await peer!.Send(frame, WebSocketMessageType.Binary, ct);
-                else if (frame is not null && frame.Length > 8_388_608) throw new InvalidDataException("حجم الشاشة يتجاوز الحد المسموح.");
+                else if (frame is not null && frame.Length > Protocol.MaxMessage) throw new InvalidDataException("حجم الشاشة يتجاوز الحد المسموح.");
             }
             while (await timer.WaitForNextTickAsync(ct));
         }

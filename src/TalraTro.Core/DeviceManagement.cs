@@ -28,7 +28,7 @@ public static class DeviceManagement
         "inspect" => c.Product == null && c.Ticket == null,
         "speed" => c.Product == null && ValidId(c.Ticket) && c.Size is >= 4096 and <= 4194304,
         "uninstall" => ValidProduct(c.Product) && c.Ticket == null,
-        "install" => c.Product == null && ValidId(c.Ticket) && c.Size is > 0 and <= (int)MaxPackage && c.Hash is { Length: 64 } && c.Hash.All(Uri.IsHexDigit),
+        "install" => c.Product == null && ValidId(c.Ticket) && c.Size is > 0 and <= MaxPackage && c.Hash is { Length: 64 } && c.Hash.All(Uri.IsHexDigit),
         _ => false
     };
 
