@@ -7,9 +7,7 @@ using System.Diagnostics;
 using System.Net.Http;
 using System.Threading.Channels;
 using TalraTro.Core;
-using CryptographicException = System.Security.Cryptography.CryptographicException;
-using HttpRequestException = System.Net.Http.HttpRequestException;
-using InvalidOperationException = System.InvalidOperationException;
+using System.Security.Cryptography;
 
 /// <summary>Owns presence while TalraTro has no visible window; local UI may attach as an observer.</summary>
 internal static class Program
