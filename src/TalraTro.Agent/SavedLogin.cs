@@ -11,11 +11,11 @@ namespace TalraTro.Agent;
 /// </summary>
 internal static class SavedLogin
 {
-    private const string Directory = @"Software\TalraTro\SavedLogin";
+    private const string KeyPath = @"Software\TalraTro\SavedLogin";
 
     public static LoginCredentials? Read(string server)
     {
-        using var key = Registry.CurrentUser.OpenSubKey(Directory);
+        using var key = Registry.CurrentUser.OpenSubKey(KeyPath);
         if (key?.GetValue(OperatorLogin.StorageKey(server)) is not byte[] protectedValue)
             return null;
         var json = ProtectedData.Unprotect(protectedValue, null, DataProtectionScope.CurrentUser);
@@ -24,7 +24,7 @@ internal static class SavedLogin
 
     public static void Save(string server, LoginCredentials? credentials)
     {
-        using var key = Registry.CurrentUser.CreateSubKey(Directory);
+        using var key = Registry.CurrentUser.CreateSubKey(KeyPath);
         var name = OperatorLogin.StorageKey(server);
         if (credentials == null) { key.DeleteValue(name, false); return; }
         var protectedValue = ProtectedData.Protect(
